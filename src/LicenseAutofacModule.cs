@@ -1,0 +1,10 @@
+using Autofac;
+
+class LicenseAutofacModule : Module
+{
+    protected override void Load(ContainerBuilder containerBuilder)
+    {
+        containerBuilder.RegisterType<FileLicenseProvider>().SingleInstance();
+        containerBuilder.RegisterType<LicenseValidator2>().As<LicenseValidator>().SingleInstance();
+    }
+}

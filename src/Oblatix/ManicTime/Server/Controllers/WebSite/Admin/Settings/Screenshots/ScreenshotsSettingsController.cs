@@ -1,0 +1,63 @@
+using System.Threading;
+using Oblatix.ManicTime.Server.Security;
+using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.Screenshots.Settings;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Mvc;
+
+namespace Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.Screenshots;
+
+[Route("ui-api/screenshotsSettings")]
+[Authorize]
+public class ScreenshotsSettingsController : Controller
+{
+   private readonly IAuthorizationTokenAccessor _authorizationTokenAccessor;
+   private readonly IGlobalAppSettingsSnapshot _appSettingsSnapshot;
+   private readonly GlobalAppSettings _globalAppSettings;
+
+   public ScreenshotsSettingsController(
+      IAuthorizationTokenAccessor authorizationTokenAccessor,
+      IGlobalAppSettingsSnapshot appSettingsSnapshot,
+      GlobalAppSettings globalAppSettings)
+   {
+      _authorizationTokenAccessor = authorizationTokenAccessor;
+      _appSettingsSnapshot = appSettingsSnapshot;
+      _globalAppSettings = globalAppSettings;
+   }
+
+   [HttpGet("")]
+   public ScreenshotsSettingsViewModel GetScreenshotsSettings(CancellationToken cancellationToken)
+   {
+      var snapshot = _globalAppSettings.GetSnapshot();
+      _authorizationTokenAccessor.Token.AssertAuthorized(Operation.EditScreenshotsSettings);
+      var rs = snapshot.GetScreenshotsSettings();
+      return snapshot.AuthenticationType() == "OpenIdConnect"
+         ? new ()
+         {
+            Enabled = rs.Enabled ,
+
+         }
+         : new ScreenshotsSettingsViewModel { Enabled = rs.Enabled, KeepDays = rs.KeepDays, Dir = rs.Dir };
+   }
+
+   [HttpPost("")]
+   public async Task SaveScreenshotsSettings(bool screenshotsEnabled, string path, bool isPathDefault, int? daysLimitValue)
+   {
+       _authorizationTokenAccessor.Token.AssertAuthorized(Operation.EditScreenshotsSettings);
+       if (_appSettingsSnapshot.AuthenticationType() != "OpenIdConnect")
+       {
+           if (screenshotsEnabled)
+               {
+                   using var updater = await _globalAppSettings.GetUpdaterForGlobalScopeAsync();
+                   updater.SetScreenshotsSettings(new ScreenshotsSettings(screenshotsEnabled, isPathDefault ? null : path, null, daysLimitValue, true));
+                   await updater.CommitAsync();
+               }
+               else
+               {
+                   using var updater = await _globalAppSettings.GetUpdaterForGlobalScopeAsync();
+                   updater.SetScreenshotsEnabled(screenshotsEnabled);
+                   await updater.CommitAsync();
+               }
+       }
+   }
+}

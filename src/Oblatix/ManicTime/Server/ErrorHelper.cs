@@ -1,0 +1,54 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Oblatix.ManicTime.Shared.Logging;
+using Oblatix.ManicTime.Shared.Timelines;
+using Oblatix.ManicTime.Shared.Timelines.Diagnostics;
+using Oblatix.ManicTime.Shared.Users;
+
+namespace Oblatix.ManicTime.Server
+{
+    public class ErrorHelper
+    {
+        private readonly ITimelineService _timelineService;
+        private readonly IUserDatabase _userDatabase;
+
+        public ErrorHelper(ITimelineService timelineService, IUserDatabase userDatabase)
+        {
+            _timelineService = timelineService;
+            _userDatabase = userDatabase;
+        }
+
+        public async Task<string> CreateTimelineErrorMessageAsync(System.Exception ex, string timelineKey, CancellationToken cancellationToken)
+        {
+            var timelineInfo = await CreateTimelineAsync(timelineKey, cancellationToken).ConfigureAwait(false);
+
+            return timelineInfo == null
+                ? $"Error on timeline {timelineKey}. {ex}"
+                : $"Error on timeline {timelineInfo.Item1}, {timelineInfo.Item2}, {timelineInfo.Item3}, {timelineInfo.Item4}. {ex}";
+        }
+
+        private async Task<Tuple<string, string, string, string>> CreateTimelineAsync(string timelineKey, CancellationToken cancellationToken)
+        {
+            try
+            {
+                Timeline timeline = await _timelineService.GetTimelineAsync(timelineKey, cancellationToken).ConfigureAwait(false);
+                if (timeline == null)
+                    return null;
+
+                ServerUser user = (await _userDatabase.GetUsersAsync(cancellationToken, timeline.OwnerId).ConfigureAwait(false))
+                                  .SingleOrDefault();
+                return Tuple.Create(timelineKey, 
+                                    user == null ? "" : user.DisplayName,
+                                    timeline.GetDeviceDisplayName((TimelineEnvironment)null),
+                                    timeline.Schema.Type.Name);
+            }
+            catch (System.Exception ex)
+            {
+                ApplicationLog.WriteError(ex);
+                return null;
+            }
+        }
+    }
+}

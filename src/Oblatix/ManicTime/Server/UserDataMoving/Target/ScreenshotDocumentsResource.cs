@@ -1,0 +1,20 @@
+using System;
+
+namespace Oblatix.ManicTime.Server.UserDataMoving.Target;
+
+/// <summary>
+/// Identifies one screenshot by user, environment, time and sequence. The parameterless constructor
+/// leaves both strings null.
+/// </summary>
+public class ScreenshotDocumentsResource
+{
+    public string? OpenIdConnectUserId { get; set; }
+    public string? EnvironmentId { get; set; }
+
+    public DateTimeOffset ScreenshotTime { get; set; }
+
+    public long Sequence { get; set; }
+
+    public static ScreenshotDocumentsResource Create(string OpenIdConnectUserId, string environmentId, DateTimeOffset screenshotTime, long sequence) =>
+        new() { OpenIdConnectUserId = OpenIdConnectUserId, EnvironmentId = environmentId, ScreenshotTime = screenshotTime, Sequence = sequence };
+}

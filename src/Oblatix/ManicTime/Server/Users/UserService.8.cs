@@ -1,0 +1,113 @@
+using Oblatix.ManicTime.Server.Authority;
+using Oblatix.ManicTime.Server.Database.Users;
+using Oblatix.ManicTime.Server.Services;
+using Oblatix.ManicTime.Shared.Profiling;
+using Oblatix.ManicTime.Shared.Users;
+
+namespace Oblatix.ManicTime.Server.Users;
+
+public partial class UserService : IUserService
+{
+  public async Task<ServerUser> ResetPasswordHardAsync(ManicTimeUser manicTimeUser, CancellationToken cancellationToken)
+  {
+    using var profiler = Profiler.Task("UserService.ResetPasswordHardAsync", null);
+
+    if (
+      string.IsNullOrEmpty(manicTimeUser.Password) ||
+      string.IsNullOrEmpty(manicTimeUser.Token) ||
+      string.IsNullOrEmpty(manicTimeUser.CookieSecret))
+    {
+      throw new ArgumentException("ResetPasswordHard arguments are missing.");
+    }
+
+    var users = await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey(manicTimeUser.UserType, manicTimeUser.UserKey), cancellationToken).ConfigureAwait(false);
+    var serverUser = users.SingleOrDefault();
+    if (serverUser is null)
+    {
+      return null;
+    }
+
+    var passwordHash = _passwordHasher.HashPassword(manicTimeUser.Password);
+    var token = TripleDesCipher.Encrypt(manicTimeUser.Token);
+    var cookieSecret = TripleDesCipher.Encrypt(manicTimeUser.CookieSecret);
+
+    var userToSave = serverUser.ResetPasswordHard(passwordHash, token, cookieSecret);
+    return await _userDatabase.SaveAsync(userToSave, cancellationToken).ConfigureAwait(false);
+}
+
+  public async Task<ServerUser> UnlockUserAsync(IUserSource user, CancellationToken cancellationToken)
+  {
+    using var profiler = Profiler.Task("UserService.UnlockUserAsync", null);
+
+    var manicTimeUser = (ManicTimeUser) user;
+
+    if (
+      string.IsNullOrEmpty(manicTimeUser.LockSecret) ||
+      string.IsNullOrEmpty(manicTimeUser.Password) ||
+      string.IsNullOrEmpty(manicTimeUser.Token) ||
+      string.IsNullOrEmpty(manicTimeUser.CookieSecret))
+    {
+      throw new ArgumentException("UnlockUser arguments are missing.");
+    }
+
+    var users = await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey(manicTimeUser.UserType, manicTimeUser.UserKey), CancellationToken.None).ConfigureAwait(false);
+    var serverUser = users.SingleOrDefault();
+    if (serverUser is null || serverUser.LockSecret is null)
+    {
+      return null;
+    }
+
+    var lockSecret = TripleDesCipher.Decrypt(serverUser.LockSecret);
+    if (lockSecret != manicTimeUser.LockSecret)
+    {
+      return null;
+    }
+
+    var passwordHash = _passwordHasher.HashPassword(manicTimeUser.Password);
+    var token = TripleDesCipher.Encrypt(manicTimeUser.Token);
+    var cookieSecret = TripleDesCipher.Encrypt(manicTimeUser.CookieSecret);
+
+    var userToSave = serverUser.Unlock(passwordHash, token, cookieSecret);
+    return await _userDatabase.SaveAsync(userToSave, cancellationToken).ConfigureAwait(false);
+  }
+
+  public async Task<ServerUser> SetPrimaryTeamAsync(int userId, int? primaryTeamId, CancellationToken cancellationToken)
+  {
+    using var profiler = Profiler.Task("UserService.SetPrimaryTeamAsync", null);
+
+    var users = await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserId(userId), cancellationToken).ConfigureAwait(false);
+    var user = users.SingleOrDefault();
+    if (user is null)
+    {
+      return null;
+    }
+
+    var userToSave = user.SetPrimaryTeamId(primaryTeamId);
+    return await _userDatabase.SaveAsync(userToSave, cancellationToken).ConfigureAwait(false);
+  }
+
+  public async Task SetMailErrorAsync(int userId, string mailError, CancellationToken cancellationToken)
+  {
+    using var profiler = Profiler.Task("UserService.SetMailErrorAsync", null);
+
+    var users = await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserIds(new[] { userId }), cancellationToken).ConfigureAwait(false);
+    var user = users.SingleOrDefault();
+    if (user is null)
+    {
+      throw new ArgumentException($"User with id {userId} could not be found.");
+    }
+
+    if (user.UserType != "ManicTime")
+    {
+      throw new InvalidOperationException("Invalid user type");
+    }
+
+    if (string.IsNullOrEmpty(user.LockSecret))
+    {
+      throw new InvalidOperationException("Invalid user active status.");
+    }
+
+    var userToSave = user.SetMailError(mailError);
+    await _userDatabase.SaveAsync(userToSave, cancellationToken).ConfigureAwait(false);
+  }
+}
