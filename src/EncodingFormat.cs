@@ -1,0 +1,8 @@
+/// <summary>
+/// How encrypted bytes are written as text.
+/// </summary>
+internal enum EncodingFormat
+{
+    Hex,
+    Base32
+}

@@ -1,0 +1,3 @@
+namespace Oblatix.ManicTime.Server.UiHandlers.App.PrivateContent.Components.Reports.Attendance.Details;
+
+public record GetAttendanceDetailsReportResponse(AttendanceLegendModel Legend);

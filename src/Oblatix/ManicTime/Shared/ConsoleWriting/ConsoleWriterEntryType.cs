@@ -1,0 +1,9 @@
+namespace Oblatix.ManicTime.Shared.ConsoleWriting
+{
+    public enum ConsoleWriterEntryType
+    {
+        Info,
+        Warning,
+        Error
+    }
+}

@@ -1,0 +1,6 @@
+namespace Oblatix.ManicTime.Shared.Ui;
+
+public enum UiRequestAccess
+{
+    Authenticated
+}

@@ -1,0 +1,9 @@
+namespace Server.Shell
+{
+    public static class Program
+    {
+        public static void Main(string[] args)
+        {
+        }
+    }
+}
