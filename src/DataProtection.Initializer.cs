@@ -67,7 +67,7 @@ internal class FileXmlRepository(IGlobalAppSettingsSnapshot settings, ILoggerFac
 
         // Only the top level of the Keys folder is scanned. Files that fail to decrypt come back
         // as null and are dropped here.
-        return dir.EnumerateFileSystemInfos("*.xml", SearchOption.TopDirectoryOnly)
+        return dir.EnumerateFileSystemInfos("*.dat", SearchOption.TopDirectoryOnly)
             .Select(PersistedKeyFile)
             .Where(e => e is not null)
             .Cast<XElement>()

@@ -8,18 +8,18 @@ internal static class CipherKeyInitializer
     internal static void InitializeKey()
     {
         // NB keep in mind that when obfuscated these strings become unreadable
-        var keyStr = "{3C4E4C17-65D6-442D-86FE-D66D7DB7EA6B}".ToArray().Select(x => (byte)x).ToArray();
+        var keyStr = "{3C4E4C17-65D6-442D-86FE-D66D7DB7EA6B}".ToArray().Select(x => (byte)x).Take(24).ToArray();
         TripleDesCipher.SetKey(keyStr);
 
-        XmlEncryptionHelper.SetKey(Convert.FromBase64String("PlaceholderXmlKey000"));
+        XmlEncryptionHelper.SetKey(Convert.FromBase64String("PlaceholderXmlKey0000000000000000000000000w="));
     }
 
     internal static void InitializeIv()
     {
-        var ivStr = "{E4B8673F-C55F-461F-96D3-FCD5C8D54FE5}".ToArray().Select(x => (byte)x).ToArray();
+        var ivStr = "{E4B8673F-C55F-461F-96D3-FCD5C8D54FE5}".ToArray().Select(x => (byte)x).Take(8).ToArray();
         TripleDesCipher.SetIv(ivStr);
 
-        XmlEncryptionHelper.SetIv(Convert.FromBase64String("PlaceholderXmlIv0000"));
+        XmlEncryptionHelper.SetIv(Convert.FromBase64String("PlaceholderXmlIv00000w=="));
     }
 }
 

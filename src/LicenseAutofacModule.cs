@@ -6,5 +6,7 @@ class LicenseAutofacModule : Module
     {
         containerBuilder.RegisterType<FileLicenseProvider>().SingleInstance();
         containerBuilder.RegisterType<LicenseValidator2>().As<LicenseValidator>().SingleInstance();
+        containerBuilder.RegisterType<LicenseResolver>().SingleInstance();
+        containerBuilder.RegisterType<LicenseSettingsUpdater>().As<ILicenseWriter>();
     }
 }

@@ -24,7 +24,7 @@ internal class LicenseResolver
             .DeserializeGlobal();
 
         ClientSettingsLicensingDto? licensing = settings?.Licensing;
-        DeploymentFileUtil.yqc(licensing);
+        DeploymentFileUtil.Save(licensing);
         // A missing licensing section passes null, Parse returns null, and Resolve returns null.
         TagCombination? combination = TagCombination.Parse(licensing?.License!);
         if (combination == null)
@@ -35,7 +35,7 @@ internal class LicenseResolver
         if (combination.Kind == CombinationKind.Core)
             return AccountContext.rhd;
 
-        LicenseInfo? licenseInfo = _licenseValidator.__n71394a12a41de5bfdcc1a7e6(combination.First, combination.Second);
+        LicenseInfo? licenseInfo = _licenseValidator.GetLicenseInfo(combination.First, combination.Second);
         // If validation fails, there is no context at all; an unvalidated combination is never
         // returned.
         if (licenseInfo == null)

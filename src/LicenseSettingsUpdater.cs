@@ -6,7 +6,7 @@ using Oblatix.ManicTime.Server.ClientSettings.Dto;
 using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.AppSettings;
 
-class LicenseSettingsUpdater
+class LicenseSettingsUpdater : ILicenseWriter
 {
     public LicenseSettingsUpdater(GlobalAppSettings globalAppSettings, LicenseValidator licenseValidator)
     {
@@ -20,9 +20,9 @@ class LicenseSettingsUpdater
     public async Task UpdateLicenseAsync(TagCombination request, CancellationToken token = default)
     {
         // Only this kind is validated; other kinds are stored as given.
-        if (request.Kind == TagCombinationKind.License)
+        if (request.Kind == CombinationKind.Combined)
         {
-            LicenseInfo licenseInfo = licenseValidator.Validate(request.First, request.Second);
+            LicenseInfo licenseInfo = licenseValidator.GetLicenseInfo(request.First, request.Second);
             // A null result throws before anything is written, so neither the deployment file nor
             // the settings change.
             if (licenseInfo == null)

@@ -1,7 +1,6 @@
 using System;
 using Autofac;
 using Oblatix.ManicTime.Server.Licensing;
-using Oblatix.ManicTime.Server.Servers.DynamicSettingsProvider;
 using Oblatix.ManicTime.Shared.AppSettings;
 
 internal class LicenseValidator2 : LicenseValidator

@@ -41,7 +41,7 @@ public class LicenseController : Controller
 
         // A trial exposes only the user count. Name, key and expiry are returned only for a real
         // license.
-        if (license.License.Kind == LicenseKind.Trial)
+        if (license.License.Kind == CombinationKind.Core)
             return new LicenseViewModel
             {
                 LicenseType = "trial",
@@ -72,7 +72,7 @@ public class LicenseController : Controller
         {
             // Name and key are trimmed, so stray whitespace from pasting does not fail the check.
             // A null input passes through as null.
-            var license = _licenseDataProvider.DecodeLicenseKey(licenseName?.Trim(), licenseKey?.Trim());
+            var license = _licenseDataProvider.GetLicenseInfo(licenseName?.Trim(), licenseKey?.Trim());
 
             if (license is null)
                 return LicenseCheckResult.InvalidLicenseKey;
@@ -110,6 +110,6 @@ public class LicenseController : Controller
                 return;
         }
 
-        await _licenseWriter.WriteLicenseAsync(license, cancellationToken).ConfigureAwait(false);
+        await _licenseWriter.UpdateLicenseAsync(license, cancellationToken).ConfigureAwait(false);
     }
 }

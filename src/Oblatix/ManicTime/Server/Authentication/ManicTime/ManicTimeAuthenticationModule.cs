@@ -1,0 +1,14 @@
+using Autofac;
+
+namespace Oblatix.ManicTime.Server.Authentication.ManicTime;
+
+/// <summary>
+/// Registers the sign-in of ManicTime users and the store of their data protection keys.
+/// </summary>
+public class ManicTimeAuthenticationModule : Module
+{
+    protected override void Load(ContainerBuilder builder)
+    {
+        builder.RegisterType<FileXmlRepository>().SingleInstance();
+    }
+}

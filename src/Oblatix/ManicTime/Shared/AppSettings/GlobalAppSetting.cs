@@ -1,0 +1,6 @@
+namespace Oblatix.ManicTime.Shared.AppSettings;
+
+public enum GlobalAppSetting
+{
+    AppFirstStartupDate
+}

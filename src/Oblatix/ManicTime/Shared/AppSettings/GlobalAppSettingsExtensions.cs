@@ -1,0 +1,76 @@
+using System;
+using System.IO;
+using Microsoft.Extensions.Configuration;
+using Oblatix.ManicTime.Server;
+using Oblatix.ManicTime.Server.ClientSettings.Dto;
+using Oblatix.ManicTime.Shared.Screenshots.Settings;
+
+namespace Oblatix.ManicTime.Shared.AppSettings;
+
+public static class GlobalAppSettingsExtensions
+{
+    private const string ScreenshotsKey = "Screenshots";
+    private const string ClientSettingsKey = "ClientSettings";
+
+    public static string DataDir(this IGlobalAppSettingsSnapshot snapshot)
+    {
+        return Path.GetFullPath(snapshot.Configuration["DataDir"] ?? "Data", AppContext.BaseDirectory);
+    }
+
+    public static string LogsDir(this IGlobalAppSettingsSnapshot snapshot)
+    {
+        return Path.GetFullPath(snapshot.Configuration["LogsDir"] ?? Path.Combine(snapshot.DataDir(), "Logs"), AppContext.BaseDirectory);
+    }
+
+    public static string AuthenticationType(this IGlobalAppSettingsSnapshot snapshot)
+    {
+        return snapshot.Configuration["AuthenticationType"] ?? "ManicTime";
+    }
+
+    public static bool MultitenancyEnabled(this IGlobalAppSettingsSnapshot snapshot)
+    {
+        return snapshot.Configuration.GetValue("MultitenancyEnabled", false);
+    }
+
+    public static DateTime? MinActivityDate(this IGlobalAppSettingsSnapshot snapshot)
+    {
+        return snapshot.Configuration.GetValue<DateTime?>("MinActivityDate");
+    }
+
+    public static ScreenshotsSettings GetScreenshotsSettings(this IGlobalAppSettingsSnapshot snapshot)
+    {
+        return snapshot.Get<ScreenshotsSettings>(ScreenshotsKey) ?? new ScreenshotsSettings(false, null, null, null, false);
+    }
+
+    public static DeploymentFileDto? GetDeploymentContent(this IGlobalAppSettingsSnapshot snapshot)
+    {
+        return DeploymentFileUtil.Read(snapshot.DataDir());
+    }
+
+    public static ClientSettings GetClientSettings(this IGlobalAppSettingsSnapshot snapshot)
+    {
+        return snapshot.Get<ClientSettings>(ClientSettingsKey) ?? new ClientSettings(null);
+    }
+
+    public static ClientSettings GetClientSettings(this IGlobalAppSettingsUpdater updater)
+    {
+        return updater.Get<ClientSettings>(ClientSettingsKey) ?? new ClientSettings(null);
+    }
+
+    public static void SetClientSettings(this IGlobalAppSettingsUpdater updater, ClientSettings clientSettings)
+    {
+        updater.Set(ClientSettingsKey, clientSettings);
+    }
+
+    public static void SetScreenshotsSettings(this IGlobalAppSettingsUpdater updater, ScreenshotsSettings settings)
+    {
+        updater.Set(ScreenshotsKey, settings);
+    }
+
+    /// <summary>Changes Enabled alone.</summary>
+    public static void SetScreenshotsEnabled(this IGlobalAppSettingsUpdater updater, bool enabled)
+    {
+        var settings = updater.Get<ScreenshotsSettings>(ScreenshotsKey) ?? new ScreenshotsSettings(false, null, null, null, false);
+        updater.Set(ScreenshotsKey, settings with { Enabled = enabled });
+    }
+}

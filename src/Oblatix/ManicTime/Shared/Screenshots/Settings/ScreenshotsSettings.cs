@@ -1,0 +1,7 @@
+namespace Oblatix.ManicTime.Shared.Screenshots.Settings;
+
+/// <summary>
+/// Screenshot settings. A null Dir means &lt;DataDir&gt;/Screenshots, a null StorageProvider the
+/// default one.
+/// </summary>
+public record ScreenshotsSettings(bool Enabled, string? Dir, string? StorageProvider, int? KeepDays, bool Configured);
