@@ -3,9 +3,17 @@ using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection;
 using Oblatix.ManicTime.Server.Authentication.ManicTime;
+using Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.MyTimelines;
 using Oblatix.ManicTime.Server.Data;
+using Oblatix.ManicTime.Server.Security;
+using Oblatix.ManicTime.Server.Security.ServerRoles;
+using Oblatix.ManicTime.Server.ServerTagging;
+using Oblatix.ManicTime.Server.Timelines;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.StartupServices;
+using Oblatix.ManicTime.Shared.Tagging;
+using Oblatix.ManicTime.Shared.Timelines;
+using Oblatix.ManicTime.Shared.Timelines.Locking;
 
 namespace Oblatix.ManicTime.Server;
 
@@ -39,7 +47,16 @@ public class AutofacConfigurator(GlobalAppSettings globalAppSettings, ServerStar
         builder.RegisterType<StorageConfigurationStartupService>().As<IStartupService>();
         builder.RegisterType<StartupServiceController>().SingleInstance();
 
+        builder.RegisterType<CurrentUserContext>().As<IUserContextScopeFactory>().As<IUserAccessor>().As<IAuthorizationTokenAccessor>().SingleInstance();
+        builder.RegisterType<ServerRoleDatabase>().SingleInstance();
+
+        builder.RegisterType<TimelineService>().As<ITimelineService>().SingleInstance();
+        builder.RegisterType<ServerTagTimelineService>().SingleInstance();
+        builder.RegisterType<TagImportService>().SingleInstance();
+        builder.RegisterType<TimelineLockService>().SingleInstance();
+
         builder.RegisterModule<LicenseAutofacModule>();
+        builder.RegisterModule<MyTimelinesModule>();
         builder.RegisterModule<ManicTimeAuthenticationModule>();
 
         IContainer container = null!;

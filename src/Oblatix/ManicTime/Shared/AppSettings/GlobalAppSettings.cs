@@ -7,6 +7,7 @@ using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
 using Oblatix.ManicTime.Server;
 using Oblatix.ManicTime.Server.Data;
+using Oblatix.ManicTime.Server.Security;
 
 namespace Oblatix.ManicTime.Shared.AppSettings;
 
@@ -27,7 +28,8 @@ public class GlobalAppSettings
         DeploymentFileUtil.DataDir = dataDir;
     }
 
-    private static SettingsScope[] CurrentScopes => [SettingsScopes.Global];
+    /// <summary>The scopes of the current user context; the global scope where there is none.</summary>
+    private static SettingsScope[] CurrentScopes => CurrentUserContext.Value?.Scopes ?? [SettingsScopes.Global];
 
     public IGlobalAppSettingsSnapshot GetSnapshot() => GetSnapshot(null, true);
 

@@ -1,0 +1,10 @@
+namespace Oblatix.ManicTime.Server.Security;
+
+public enum Operation
+{
+    EditSettings,
+    CreateSetup,
+    EditScreenshotsSettings,
+    EditTimelines,
+    ViewUsers
+}
