@@ -2,18 +2,26 @@ using System;
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection;
+using Oblatix.ManicTime.Server.ActiveDirectory;
 using Oblatix.ManicTime.Server.Authentication.ManicTime;
 using Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.MyTimelines;
 using Oblatix.ManicTime.Server.Data;
+using Oblatix.ManicTime.Server.Database.Users;
 using Oblatix.ManicTime.Server.Security;
 using Oblatix.ManicTime.Server.Security.ServerRoles;
 using Oblatix.ManicTime.Server.ServerTagging;
+using Oblatix.ManicTime.Server.Teams;
 using Oblatix.ManicTime.Server.Timelines;
+using Oblatix.ManicTime.Server.Users;
+using Oblatix.ManicTime.Server.Users.Filtering;
 using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.Multitenancy;
 using Oblatix.ManicTime.Shared.StartupServices;
 using Oblatix.ManicTime.Shared.Tagging;
+using Oblatix.ManicTime.Shared.Teams;
 using Oblatix.ManicTime.Shared.Timelines;
 using Oblatix.ManicTime.Shared.Timelines.Locking;
+using Oblatix.ManicTime.Shared.Users;
 
 namespace Oblatix.ManicTime.Server;
 
@@ -49,6 +57,17 @@ public class AutofacConfigurator(GlobalAppSettings globalAppSettings, ServerStar
 
         builder.RegisterType<CurrentUserContext>().As<IUserContextScopeFactory>().As<IUserAccessor>().As<IAuthorizationTokenAccessor>().SingleInstance();
         builder.RegisterType<ServerRoleDatabase>().SingleInstance();
+
+        builder.RegisterType<UserDatabase>().As<IUserDatabase>().SingleInstance();
+        builder.RegisterType<PasswordHasher>().SingleInstance();
+        builder.RegisterType<TokenGenerator>().SingleInstance();
+        builder.RegisterType<WindowsUserFinder>().As<IWindowsUserFinder>().SingleInstance();
+        builder.RegisterType<TeamDatabase>().SingleInstance();
+        builder.RegisterType<TeamMembersChecker>();
+        builder.RegisterType<MultitenancySettings>().As<IMultitenancySettings>().SingleInstance();
+        builder.RegisterType<VisibleUsersChecker>();
+        builder.RegisterType<ErrorHelper>();
+        builder.RegisterActiveDirectory();
 
         builder.RegisterType<TimelineService>().As<ITimelineService>().SingleInstance();
         builder.RegisterType<ServerTagTimelineService>().SingleInstance();

@@ -25,3 +25,35 @@ CREATE TABLE IF NOT EXISTS Tags (
     EndTime TEXT NOT NULL,
     Tag TEXT NOT NULL
 );
+
+CREATE TABLE IF NOT EXISTS Users (
+    UserId INTEGER PRIMARY KEY AUTOINCREMENT,
+    UserType TEXT NOT NULL,
+    UserKey TEXT NOT NULL,
+    Username TEXT,
+    DisplayName TEXT,
+    Email TEXT,
+    Password TEXT,
+    Token TEXT,
+    CookieSecret TEXT,
+    LockSecret TEXT,
+    PasswordResetSecret TEXT,
+    PasswordResetDate TEXT,
+    MailError TEXT,
+    PrimaryTeamId INTEGER,
+    State INTEGER NOT NULL,
+    Deleted INTEGER NOT NULL,
+    LastSeen TEXT
+);
+
+CREATE TABLE IF NOT EXISTS Teams (
+    TeamId INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS TeamMembers (
+    TeamId INTEGER NOT NULL,
+    UserId INTEGER NOT NULL,
+    IsManager INTEGER NOT NULL,
+    PRIMARY KEY (TeamId, UserId)
+);
