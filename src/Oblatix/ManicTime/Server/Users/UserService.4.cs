@@ -1,18 +1,9 @@
 using Autofac;
-using Oblatix.ManicTime.Server.Configuration.Server;
-using Oblatix.ManicTime.Server.FileStorage.Paths;
-using Oblatix.ManicTime.Server.Models.Configuration;
-using Oblatix.ManicTime.Server.Settings;
 using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.AppSettings;
-using Oblatix.ManicTime.Shared.Arrays;
-using Oblatix.ManicTime.Shared.Configuration;
-using Oblatix.ManicTime.Shared.Configuration.ManicTimeServer;
-using Oblatix.ManicTime.Shared.Extensions;
 using Oblatix.ManicTime.Shared.Helpers;
 using Oblatix.ManicTime.Shared.Multitenancy;
 using Oblatix.ManicTime.Shared.Profiling;
-using Oblatix.ManicTime.Shared.Reports;
 using Oblatix.ManicTime.Shared.Timelines;
 using Oblatix.ManicTime.Shared.Users;
 using Microsoft.Extensions.Configuration;
@@ -56,7 +47,7 @@ namespace Oblatix.ManicTime.Server.Users
 				// keeps its id and LastSeen.
 				var updated = user == null ?
 					manicTimeUser.ToServerUser(ServerUser.NoId, DateTime.UtcNow) :
-					manicTimeUser.ToServerUser(user.Id, user.LastSeen);
+					manicTimeUser.ToServerUser(user.UserId, user.LastSeen);
 
 				await _userDatabase.SaveAsync(updated, cancellationToken: cancellationToken).ConfigureAwait(false);
 				return updated;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Oblatix.ManicTime.Server.AppSettings;
 using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.Users;
 using Oblatix.ManicTime.Shared.Profiling;
@@ -65,6 +64,6 @@ public partial class UserService : IUserService
         var usersOperationBuilder = new UsersAllowedOperationsBuilder(new UserAllowedOperationsBuilder(
             authenticationType, currentUserId, isUserLicenseValid));
 
-        return users.ToDictionary(a => a.UserId, usersOperationBuilder.OperationsForUser);
+        return users.ToDictionary(a => a.UserId, usersOperationBuilder.GetAllowedOperations);
     }
 }

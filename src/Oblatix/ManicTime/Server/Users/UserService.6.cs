@@ -8,16 +8,13 @@ using Oblatix.ManicTime.Server.Data;
 using Oblatix.ManicTime.Server.LeaveOfAbsence;
 using Oblatix.ManicTime.Server.LeaveOfAbsence.AllowedLeaves;
 using Oblatix.ManicTime.Server.Screenshots;
-using Oblatix.ManicTime.Server.Screenshots.Encoding;
 using Oblatix.ManicTime.Server.Security;
-using Oblatix.ManicTime.Server.Settings;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.ProductivityAndCategories;
 using Oblatix.ManicTime.Shared.ProductivityAndCategories.Settings;
 using Oblatix.ManicTime.Shared.Profiling;
 using Oblatix.ManicTime.Shared.Teams;
 using Oblatix.ManicTime.Shared.Users;
-using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Oblatix.ManicTime.Server.Users
@@ -25,7 +22,7 @@ namespace Oblatix.ManicTime.Server.Users
 
     public partial class UserService : IUserService
     {
-        public async Task RemoveAllUserReferences(ServerUser user, CancellationToken cancellationToken)
+        public async Task RemoveAllUserReferencesAsync(ServerUser user, CancellationToken cancellationToken)
         {
             using (Profiler.Task($"{nameof(UserService)}.RemoveAllUserReferences"))
             {
@@ -33,7 +30,7 @@ namespace Oblatix.ManicTime.Server.Users
                 // user. The team, settings and assignment steps below run outside it.
                 using (_userContextScopeFactory.Create(new UserContext(user, AuthorizationToken.NotSet, SettingsScopes.User(user.UserId))))
                 {
-                    await DeleteUserTimelinesAsync(user.UserId, cancellationToken).ConfigureAwait(false);
+                    await RemoveUserFromGroupTimelinesAsync(user.UserId, cancellationToken).ConfigureAwait(false);
 
                     await _serverRoleDatabase.RemoveUserFromAllServerRolesAsync(user.UserId, cancellationToken);
 
@@ -77,13 +74,13 @@ namespace Oblatix.ManicTime.Server.Users
                     }
                 }
 
-                await DeleteCustomWorkTimeSettingsAsync(user.UserId, cancellationToken).ConfigureAwait(false);
+                await RemoveUserFromWorkTimeSettingAsync(user.UserId, cancellationToken).ConfigureAwait(false);
 
                 await _screenshotsDiagnosticsService.DeleteScreenshotsForUserAsync(user.UserId.ToString(), cancellationToken).ConfigureAwait(false);
 
                 // Every root key in the user's settings scope is deleted. Nothing is persisted
                 // until CommitAsync.
-                using (var userSettings = await _globalAppSettings.GetUpdaterAsync([new SettingsScope("User", user.UserId.ToString())], null, cancellationToken).ConfigureAwait(false))
+                using (var userSettings = await _globalAppSettings.GetUpdaterAsync([new SettingsScope("User", user.UserId.ToString())], cancellationToken).ConfigureAwait(false))
                 {
                     var allKeys = userSettings.GetAllRootKeys();
                     foreach (var key in allKeys)

@@ -29,7 +29,7 @@ namespace Oblatix.ManicTime.Server.Users
             foreach (var (username, users) in duplicateUsers)
             {
                 var windowsUser = _globalAppSettings.GetSnapshot().AuthenticationType() == "Windows" ? _windowsUserFinder.Find(username) : null;
-                var activeUser = windowsUser != null ? users.SingleOrDefault(u => u.UserType==windowsUser.Type && u.UserKey==windowsUser.Key) ?? users[0] : users[0];
+                var activeUser = windowsUser != null ? users.SingleOrDefault(u => u.UserType==windowsUser.UserType && u.UserKey==windowsUser.UserKey) ?? users[0] : users[0];
 
                 var index = 0;
                 foreach (var user in users.Where(m=>m!=activeUser))

@@ -1,6 +1,4 @@
-using Oblatix.ManicTime.Server.Authority;
 using Oblatix.ManicTime.Server.Database.Users;
-using Oblatix.ManicTime.Server.Services;
 using Oblatix.ManicTime.Shared.Profiling;
 using Oblatix.ManicTime.Shared.Users;
 

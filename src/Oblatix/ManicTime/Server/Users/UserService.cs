@@ -21,7 +21,7 @@ namespace Oblatix.ManicTime.Server.Users;
 /// notification and licensing services; it holds no user state beyond the injected dependencies and
 /// the creation lock.
 /// </summary>
-public class UserService : IUserService
+public partial class UserService : IUserService
 {
     private readonly IUserDatabase _userDatabase;
     private readonly ServerRoleDatabase _serverRoleDatabase;

@@ -14,7 +14,7 @@ public static class UserServiceExtensions
     /// </summary>
     public static async Task<IReadOnlySet<ServerUserOperation>> GetAllowedOperationsAsync(this IUserService userService, ServerUser user, int currentUserId, CancellationToken cancellationToken = default)
     {
-        var dictionary = await userService.GetAllowedOperationsAsync(new[] { user }, currentUserId, cancellationToken).ConfigureAwait(false);
+        var dictionary = await userService.GetSecurityOperationsAsync(currentUserId, new[] { user }, cancellationToken).ConfigureAwait(false);
         return dictionary.Single().Value;
     }
 }

@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.Logging;
 using Oblatix.ManicTime.Server;
 using Oblatix.ManicTime.Server.ClientSettings.Dto;
 using Oblatix.ManicTime.Shared.Screenshots.Settings;
@@ -11,6 +14,8 @@ public static class GlobalAppSettingsExtensions
 {
     private const string ScreenshotsKey = "Screenshots";
     private const string ClientSettingsKey = "ClientSettings";
+    private const string WorkTimeCustomWorkTimeKey = "WorkTimeCustomWorkTime";
+    private const string EmailReportsKey = "EmailReports";
 
     public static string DataDir(this IGlobalAppSettingsSnapshot snapshot)
     {
@@ -20,11 +25,6 @@ public static class GlobalAppSettingsExtensions
     public static string LogsDir(this IGlobalAppSettingsSnapshot snapshot)
     {
         return Path.GetFullPath(snapshot.Configuration["LogsDir"] ?? Path.Combine(snapshot.DataDir(), "Logs"), AppContext.BaseDirectory);
-    }
-
-    public static string AuthenticationType(this IGlobalAppSettingsSnapshot snapshot)
-    {
-        return snapshot.Configuration["AuthenticationType"] ?? "ManicTime";
     }
 
     public static bool MultitenancyEnabled(this IGlobalAppSettingsSnapshot snapshot)
@@ -72,5 +72,27 @@ public static class GlobalAppSettingsExtensions
     {
         var settings = updater.Get<ScreenshotsSettings>(ScreenshotsKey) ?? new ScreenshotsSettings(false, null, null, null, false);
         updater.Set(ScreenshotsKey, settings with { Enabled = enabled });
+    }
+
+    public static List<CustomWorkTime> GetWorkTimeCustomWorkTime(this IGlobalAppSettingsUpdater updater)
+    {
+        return updater.Get<List<CustomWorkTime>>(WorkTimeCustomWorkTimeKey) ?? new List<CustomWorkTime>();
+    }
+
+    public static void SetWorkTimeCustomWorkTime(this IGlobalAppSettingsUpdater updater, List<CustomWorkTime> customWorkTime)
+    {
+        updater.Set(WorkTimeCustomWorkTimeKey, customWorkTime);
+    }
+
+    /// <summary>Removes the email reports that are sent to the user, and logs how many.</summary>
+    public static void CollectUserEmailReportGarbage(this IGlobalAppSettingsUpdater updater, int userId, ILogger logger, TimeProvider timeProvider)
+    {
+        var reports = updater.Get<List<EmailReport>>(EmailReportsKey);
+        var removed = reports?.RemoveAll(r => r.UserId == userId) ?? 0;
+        if (removed == 0)
+            return;
+
+        updater.Set(EmailReportsKey, reports);
+        logger.LogInformation("{Count} email reports of user {UserId} removed at {Time}.", removed, userId, timeProvider.GetUtcNow());
     }
 }

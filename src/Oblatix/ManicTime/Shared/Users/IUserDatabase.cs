@@ -17,4 +17,7 @@ public interface IUserDatabase
     Task<ServerUser[]> GetUsersAsync(CancellationToken cancellationToken, params int[] userIds);
 
     Task DeleteAsync(int userId, CancellationToken cancellationToken);
+
+    /// <summary>Clears the password reset secrets whose date has passed.</summary>
+    Task RemoveExpiredPasswordResetsAsync(CancellationToken cancellationToken);
 }

@@ -12,7 +12,7 @@ namespace Oblatix.ManicTime.Server.Database.Users;
 /// <summary>
 /// The users in the server database.
 /// </summary>
-public class UserDatabase(ServerDatabase database) : IUserDatabase
+public class UserDatabase(ServerDatabase database, TimeProvider timeProvider) : IUserDatabase
 {
     private static readonly (string Name, Func<ServerUser, object?> Value)[] Fields =
     [
@@ -94,6 +94,12 @@ public class UserDatabase(ServerDatabase database) : IUserDatabase
     public Task DeleteAsync(int userId, CancellationToken cancellationToken)
     {
         database.Execute("DELETE FROM Users WHERE UserId = @userId", ("@userId", userId));
+        return Task.CompletedTask;
+    }
+
+    public Task RemoveExpiredPasswordResetsAsync(CancellationToken cancellationToken)
+    {
+        database.Execute("UPDATE Users SET PasswordResetSecret = NULL, PasswordResetDate = NULL WHERE PasswordResetDate < @now", ("@now", timeProvider.GetUtcNow().UtcDateTime));
         return Task.CompletedTask;
     }
 }

@@ -1,0 +1,13 @@
+namespace Oblatix.ManicTime.Server.Users;
+
+/// <summary>
+/// The admin actions that UserService offers on a user.
+/// </summary>
+public enum ServerUserOperation
+{
+    ChangeEmail,
+    ResetPassword,
+    Deactivate,
+    Delete,
+    Activate
+}
