@@ -127,6 +127,9 @@ namespace Server.Shell
                 _serviceProvider = AutofacConfiguratorFactory.Create(_appSettings, startupArguments)
                                    .Configure();
 
+                _startupServiceController = _serviceProvider.GetRequiredService<StartupServiceController>();
+                _startupServiceController.StartAllServicesAsync(CancellationToken.None).GetAwaiter().GetResult();
+
                 _webHost = _serviceProvider.GetRequiredService<IWebHost>();
 
                 _webHost.Initialize<TStartup>(additionalControllerAssemblies, _fileLoggerWriter);

@@ -3,6 +3,7 @@ using System.Runtime.Versioning;
 using System.ServiceProcess;
 using System.Threading;
 using System.Threading.Tasks;
+using Oblatix.ManicTime.Server;
 using Oblatix.ManicTime.Server.Host.WindowsService;
 using Oblatix.ManicTime.Shared.Logging;
 
@@ -26,7 +27,7 @@ namespace Server.Shell
             {
                 try
                 {
-                    _webHostController.Start(_cancellationTokenSource.Token);
+                    _webHostController.Initialize<Startup>(ServerStartupArguments.Parse(args), [], start: true);
                 }
                 catch (Exception ex)
                 {

@@ -2,6 +2,7 @@ using System;
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using Oblatix.ManicTime.Server.ActiveDirectory;
 using Oblatix.ManicTime.Server.Authentication.ManicTime;
 using Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.MyTimelines;
@@ -19,9 +20,12 @@ using Oblatix.ManicTime.Server.Teams;
 using Oblatix.ManicTime.Server.Timelines;
 using Oblatix.ManicTime.Server.Users;
 using Oblatix.ManicTime.Server.Users.Filtering;
+using Oblatix.ManicTime.Server.Web;
 using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.Logging;
 using Oblatix.ManicTime.Shared.Multitenancy;
 using Oblatix.ManicTime.Shared.ProductivityAndCategories.Settings;
+using Oblatix.ManicTime.Shared.Screenshots;
 using Oblatix.ManicTime.Shared.StartupServices;
 using Oblatix.ManicTime.Shared.Tagging;
 using Oblatix.ManicTime.Shared.Teams;
@@ -47,7 +51,11 @@ public class AutofacConfigurator(GlobalAppSettings globalAppSettings, ServerStar
     public IServiceProvider Configure()
     {
         var services = new ServiceCollection();
-        services.AddLogging();
+        services.AddLogging(logging =>
+        {
+            if (ApplicationLog.Writer != null)
+                logging.AddProvider(ApplicationLog.Writer);
+        });
 
         var builder = new ContainerBuilder();
         builder.Populate(services);
@@ -59,6 +67,8 @@ public class AutofacConfigurator(GlobalAppSettings globalAppSettings, ServerStar
         builder.RegisterInstance(new ServerDatabase(globalAppSettings.GetSnapshotForGlobalScope().DataDir()));
 
         builder.RegisterType<StorageConfigurationStartupService>().As<IStartupService>();
+        builder.RegisterType<ScreenshotStorageConfigurationService>().As<IStartupService>();
+        builder.RegisterType<KestrelWebHost>().As<IWebHost>();
         builder.RegisterType<StartupServiceController>().SingleInstance();
 
         builder.RegisterType<CurrentUserContext>().As<IUserContextScopeFactory>().As<IUserAccessor>().As<IAuthorizationTokenAccessor>().SingleInstance();

@@ -13,6 +13,7 @@ public class ServerDatabase(string dataDir)
 {
     public SqliteConnection Open()
     {
+        Directory.CreateDirectory(dataDir);
         var connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = Path.Combine(dataDir, "Server.db") }.ToString());
         connection.Open();
         return connection;

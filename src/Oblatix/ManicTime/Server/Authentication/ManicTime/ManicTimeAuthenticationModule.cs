@@ -1,4 +1,5 @@
 using Autofac;
+using Oblatix.ManicTime.Server.Ui;
 
 namespace Oblatix.ManicTime.Server.Authentication.ManicTime;
 
@@ -9,6 +10,7 @@ public class ManicTimeAuthenticationModule : Module
 {
     protected override void Load(ContainerBuilder builder)
     {
+        builder.RegisterType<UiRequestAuthenticationMiddleware>();
         builder.RegisterType<FileXmlRepository>().SingleInstance();
     }
 }
