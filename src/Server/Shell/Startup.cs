@@ -1,6 +1,7 @@
 using System.IO;
 using System.Reflection;
 using Autofac;
+using Microsoft.ApplicationInsights.Extensibility;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.FileProviders;
@@ -23,7 +24,12 @@ namespace Server.Shell
             foreach (var assembly in additionalControllerAssemblies)
                 mvc.AddApplicationPart(assembly);
             services.AddAuthorization();
-            services.AddApplicationInsightsTelemetry();
+            // Telemetry is collected only where a connection string names its destination; else the
+            // sampling settings act on a configuration that sends nothing.
+            if (configuration["ApplicationInsights:ConnectionString"] != null)
+                services.AddApplicationInsightsTelemetry();
+            else
+                services.AddSingleton(new TelemetryConfiguration());
             services.Configure<AppInsightsSamplingSettings>(configuration.GetSection("AppInsightsSampling"));
             services.AddAutofacDataProtection(container);
         }

@@ -51,11 +51,10 @@ public class AutofacConfigurator(GlobalAppSettings globalAppSettings, ServerStar
     public IServiceProvider Configure()
     {
         var services = new ServiceCollection();
-        services.AddLogging(logging =>
-        {
-            if (ApplicationLog.Writer != null)
-                logging.AddProvider(ApplicationLog.Writer);
-        });
+        services.AddLogging();
+        // The container's own loggers write to the log file; the web host adds its provider itself.
+        if (ApplicationLog.Writer != null)
+            services.AddSingleton<ILoggerFactory>(new LoggerFactory([ApplicationLog.Writer]));
 
         var builder = new ContainerBuilder();
         builder.Populate(services);
