@@ -1,6 +1,5 @@
 using System.Reflection;
 using System.Xml.Linq;
-using Microsoft.Extensions.Logging.Abstractions;
 
 namespace Server.Tests;
 

@@ -4,7 +4,6 @@ using Oblatix.ManicTime.Server.Data;
 using Oblatix.ManicTime.Server.Security;
 using Oblatix.ManicTime.Server.Security.ServerRoles;
 using Oblatix.ManicTime.Server.ServerTagging;
-using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.Timelines.Locking;
 using Oblatix.ManicTime.Shared.Users;
 
@@ -25,8 +24,7 @@ public class TimelineTests
     private static string[] Tags(Composition c, string key) =>
         c.Get<ServerDatabase>().Query("SELECT Tag FROM Tags WHERE TimelineKey = @key ORDER BY Tag", r => r.GetString(0), ("@key", key)).ToArray();
 
-    private static IDisposable SignIn(Composition c, AuthorizationToken token) =>
-        c.Get<IUserContextScopeFactory>().Create(new UserContext(User, token, SettingsScopes.User(User.UserId)));
+    private static IDisposable SignIn(Composition c, AuthorizationToken token) => UserTests.SignIn(c, User, token);
 
     private static readonly AuthorizationToken Admin = AuthorizationToken.ForRoles([ServerRoleDatabase.Administrator]);
 
