@@ -1,11 +1,16 @@
 using System.Text;
+using Autofac;
+using Microsoft.ApplicationInsights;
 using Microsoft.ApplicationInsights.Channel;
 using Microsoft.ApplicationInsights.DataContracts;
 using Microsoft.ApplicationInsights.Extensibility;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Oblatix.ManicTime.Server.AppInsights;
 using Oblatix.ManicTime.Server.Ui;
 using Oblatix.ManicTime.Shared.ConsoleWriting;
+using Server.Shell;
 
 namespace Server.Tests;
 
@@ -92,5 +97,40 @@ public class OutputTests
 
         Assert.Equal(new double?[] { 100, 10, 100, 10 }, items.Select(i => ((ISupportSampling)i).SamplingPercentage));
         Assert.Equal(4, next.Items.Count);
+    }
+
+    private class RecordingChannel : ITelemetryChannel
+    {
+        public readonly List<ITelemetry> Items = new();
+        public bool? DeveloperMode { get; set; }
+        public string EndpointAddress { get; set; } = "";
+        public void Send(ITelemetry item) => Items.Add(item);
+        public void Flush() { }
+        public void Dispose() { }
+    }
+
+    [Fact]
+    public void ConfigureAppInsights_AsTheAppBuildsIt_SendsEveryItemOfBothExcludedTypes()
+    {
+        using var c = new Composition("--AppInsightsSampling:Percentage=1", "--AppInsightsSampling:ExcludedTypes:0=Dependency", "--AppInsightsSampling:ExcludedTypes:1=Event");
+        var services = new ServiceCollection().AddLogging();
+        new Startup(c.Get<IContainer>(), []).ConfigureServices(services);
+        using var provider = services.BuildServiceProvider();
+        new ApplicationBuilder(provider).ConfigureAppInsights();
+        var configuration = provider.GetRequiredService<TelemetryConfiguration>();
+        var channel = new RecordingChannel();
+        configuration.TelemetryChannel = channel;
+        var client = new TelemetryClient(configuration);
+
+        for (var i = 0; i < 100; i++)
+        {
+            client.TrackDependency(new DependencyTelemetry());
+            client.TrackEvent("event");
+            client.TrackTrace("trace");
+        }
+
+        Assert.Equal(100, channel.Items.OfType<DependencyTelemetry>().Count());
+        Assert.Equal(100, channel.Items.OfType<EventTelemetry>().Count());
+        Assert.InRange(channel.Items.OfType<TraceTelemetry>().Count(), 0, 20);
     }
 }

@@ -57,11 +57,11 @@ public class UserServiceTests
         using var c = new Composition();
         var user = await CreateActiveUser(c, "ann@example.com");
 
-        await c.Get<UserService>().ChangeUserEmailAsync(user.UserId, "anna@example.com", default);
+        await c.Get<UserService>().ChangeUserEmailAsync(user.UserId, "Anna.Smith@Example.com", default);
 
         var changed = await Stored(c, user.UserId);
-        Assert.Equal("anna@example.com", changed.Username);
-        Assert.Equal("anna@example.com", changed.UserKey);
+        Assert.Equal("Anna.Smith@Example.com", changed.Username);
+        Assert.Equal(user.UserId, (await c.Get<UserService>().GetAsync(c.Get<UserService>().CreateUserSource("anna.smith@example.com"), default))!.UserId);
         Assert.Equal(user.Password, changed.Password);
         Assert.NotEqual(user.Token, changed.Token);
         await Assert.ThrowsAsync<Oblatix.ManicTime.Server.NotFoundException>(() => c.Get<UserService>().ChangeUserEmailAsync(999, "x@example.com", default));

@@ -41,9 +41,9 @@ public static class AppInsightsConfigurationExtensions
                 builder.Use(next => new ExtendedSamplingTelemetryProcessor(next, settings.ExcludedCategories, settings.ExcludedMinSeverityLevel));
             }
 
-            // UseSampling takes the excluded types as one comma-separated string, e.g. ["A","B"]
-            // becomes "A,B".
-            var excludedTypes = settings.ExcludedTypes is null ? null : string.Join(",", settings.ExcludedTypes);
+            // UseSampling takes the excluded types as one semicolon-separated string, e.g. ["A","B"]
+            // becomes "A;B".
+            var excludedTypes = settings.ExcludedTypes is null ? null : string.Join(";", settings.ExcludedTypes);
             // configure percentage based sampling
             builder.UseSampling(settings.Percentage.Value, excludedTypes: excludedTypes); // if for some reason percentage will not be set you will get an exception
 

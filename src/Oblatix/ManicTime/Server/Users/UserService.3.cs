@@ -24,7 +24,7 @@ public partial class UserService : IUserService
             switch (existingUser.UserType)
             {
                 case "ManicTime":
-                    existingUser = existingUser.Update(email, existingUser.DisplayName, email, null);
+                    existingUser = existingUser.Update(email, existingUser.DisplayName, email.ToLowerInvariant(), null);
                     break;
                 case "Windows":
                     existingUser = existingUser.Update(existingUser.Username, existingUser.DisplayName, existingUser.UserKey, email);
