@@ -21,7 +21,7 @@ public class UserServiceTests
     }
 
     [Fact]
-    public async Task CreateUser_StoresLockedArchivedUser_WithNoLicence_RefusesInvalidArguments()
+    public async Task CreateUser_StoresLockedArchivedUser_WithNoLicence_RefusesInvalidArguments_SaveReturnsStoredId()
     {
         using var c = new Composition();
         var service = c.Get<UserService>();
@@ -34,6 +34,9 @@ public class UserServiceTests
         Assert.False(await service.IsUserCountBelowLicenseLimitAsync());
         await Assert.ThrowsAsync<ArgumentException>(() => service.CreateUserAsync(service.CreateUserSource("not-an-email", lockSecret: "lock"), default));
         await Assert.ThrowsAsync<ArgumentException>(() => service.CreateUserAsync(service.CreateUserSource("bob@example.com"), default));
+
+        var saved = await service.SaveAsync(new ManicTimeUser("cat@example.com", "Cat"), default);
+        Assert.Equal((await service.GetAsync(service.CreateUserSource("cat@example.com"), default))!.UserId, saved.UserId);
     }
 
     [Fact]

@@ -48,6 +48,8 @@ public class WebHostTests
         Assert.Equal(HttpStatusCode.Unauthorized, (await server.Client("admin@example.com", "wrong").GetAsync("ui-api/setup")).StatusCode);
         var user = server.Client("user@example.com", "pass");
         Assert.Equal(HttpStatusCode.Forbidden, (await user.GetAsync("ui-api/setup")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await user.PostAsync("ui-api/setup", null)).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await user.GetAsync("ui-api/setup/checkUser?clientUsername=admin@example.com")).StatusCode);
         Assert.Equal(HttpStatusCode.Forbidden, (await user.PostAsync("ui-api/screenshotsSettings?screenshotsEnabled=true", null)).StatusCode);
         Assert.Equal(HttpStatusCode.NoContent, (await user.GetAsync("ui-api/license")).StatusCode);
     }

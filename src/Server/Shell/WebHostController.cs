@@ -64,7 +64,7 @@ namespace Server.Shell
 
                     ExecuteAndLogError(() =>
                     {
-                        var cancellationTokenSource = new CancellationTokenSource();
+                        using var cancellationTokenSource = new CancellationTokenSource();
                         cancellationTokenSource.CancelAfter(TimeSpan.FromMinutes(3));
 
                         _startupServiceController?.StopAllServicesAsync(TimeSpan.FromMinutes(1), cancellationTokenSource.Token)

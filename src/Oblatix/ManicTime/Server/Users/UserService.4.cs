@@ -24,13 +24,15 @@ namespace Oblatix.ManicTime.Server.Users
 			{
 				var users = await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserIds(userId), cancellationToken: cancellationToken).ConfigureAwait(false);
 				var user = users.SingleOrDefault();
-				// A missing or already deleted account is a no-op, so repeated deletes do nothing.
-				if (user == null || user.Deleted)
+				// A missing account is a no-op; the cleanup removes the account at its end, so
+				// repeated deletes do nothing.
+				if (user == null)
 					return;
 
-				await _userDatabase.SaveAsync(updatedUser: user.Delete(), cancellationToken: cancellationToken).ConfigureAwait(false);
-				// The account is saved as deleted first, so if this cleanup throws, a later call
-				// stops at the check above and does not run it again.
+				if (!user.Deleted)
+					await _userDatabase.SaveAsync(updatedUser: user.Delete(), cancellationToken: cancellationToken).ConfigureAwait(false);
+				// The account is saved as deleted first; if this cleanup throws, the account stays
+				// and a later call runs the cleanup again.
 				await RemoveAllUserReferencesAsync(user, cancellationToken);
 			}
 		}
@@ -49,7 +51,7 @@ namespace Oblatix.ManicTime.Server.Users
 					manicTimeUser.ToServerUser(ServerUser.NoId, DateTime.UtcNow) :
 					manicTimeUser.ToServerUser(user.UserId, user.LastSeen);
 
-				await _userDatabase.SaveAsync(updated, cancellationToken: cancellationToken).ConfigureAwait(false);
+				updated = await _userDatabase.SaveAsync(updated, cancellationToken: cancellationToken).ConfigureAwait(false);
 				return updated;
 			}
 		}

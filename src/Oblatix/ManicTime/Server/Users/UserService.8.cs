@@ -48,7 +48,7 @@ public partial class UserService : IUserService
       throw new ArgumentException("UnlockUser arguments are missing.");
     }
 
-    var users = await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey(manicTimeUser.UserType, manicTimeUser.UserKey), CancellationToken.None).ConfigureAwait(false);
+    var users = await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey(manicTimeUser.UserType, manicTimeUser.UserKey), cancellationToken).ConfigureAwait(false);
     var serverUser = users.SingleOrDefault();
     if (serverUser is null || serverUser.LockSecret is null)
     {

@@ -81,7 +81,7 @@ public class WindowsUserFinder : IWindowsUserFinder
         {
             // Each lookup opens its own context and disposes it afterwards.
             using var principalContext = new PrincipalContext(contextType);
-            var findByIdentity = UserPrincipal.FindByIdentity(principalContext, securityIdentifier);
+            using var findByIdentity = UserPrincipal.FindByIdentity(principalContext, securityIdentifier);
             if (findByIdentity is not null)
             {
                 return new UserDetails(findByIdentity.DisplayName, findByIdentity.EmailAddress);

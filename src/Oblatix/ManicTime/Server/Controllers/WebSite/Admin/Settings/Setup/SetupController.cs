@@ -51,6 +51,7 @@ namespace Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.Setup
       [Authorize]
       public async Task<object> CheckUser(string clientUsername, string clientPassword, bool updateClientPassword, CancellationToken cancellationToken)
       {
+         _authorizationTokenAccessor.Token.AssertAuthorized(Operation.CreateSetup);
          try
          {
             if (string.IsNullOrEmpty(clientUsername))
@@ -115,6 +116,7 @@ namespace Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.Setup
       [Authorize]
       public object Post(CancellationToken cancellationToken)
       {
+         _authorizationTokenAccessor.Token.AssertAuthorized(Operation.CreateSetup);
          Response.ContentType = MediaTypes.ApplicationJson;
          Response.Headers.Append("Content-Disposition", "attachment; filename=ManicTimeTrackerSettings.json");
          var file = _globalAppSettings.GetSnapshot().GetDeploymentContent() ?? new DeploymentFileDto();
