@@ -8,16 +8,16 @@ internal static class CipherKeyInitializer
     internal static void InitializeKey()
     {
         // NB keep in mind that when obfuscated these strings become unreadable
-        var keyStr = "{3C4E4C17-65D6-442D-86FE-D66D7DB7EA6B}".ToArray().Select(x => (byte)x).Take(24).ToArray();
-        TripleDesCipher.SetKey(keyStr);
+        var keyBytes = "{3C4E4C17-65D6-442D-86FE-D66D7DB7EA6B}".ToArray().Select(x => (byte)x).Take(24).ToArray();
+        TripleDesCipher.SetKey(keyBytes);
 
         XmlEncryptionHelper.SetKey(Convert.FromBase64String("PlaceholderXmlKey0000000000000000000000000w="));
     }
 
     internal static void InitializeIv()
     {
-        var ivStr = "{E4B8673F-C55F-461F-96D3-FCD5C8D54FE5}".ToArray().Select(x => (byte)x).Take(8).ToArray();
-        TripleDesCipher.SetIv(ivStr);
+        var ivBytes = "{E4B8673F-C55F-461F-96D3-FCD5C8D54FE5}".ToArray().Select(x => (byte)x).Take(8).ToArray();
+        TripleDesCipher.SetIv(ivBytes);
 
         XmlEncryptionHelper.SetIv(Convert.FromBase64String("PlaceholderXmlIv00000w=="));
     }
@@ -42,11 +42,11 @@ internal static class TripleDesCipher
     {
         ValidateKeyAndIv();
 
-        using (var cryptoTransform = TripleDES.Create())
-        using (var aesEncryptor = cryptoTransform.CreateEncryptor(_getKey(), _getIv()))
+        using (var tripleDes = TripleDES.Create())
+        using (var encryptor = tripleDes.CreateEncryptor(_getKey(), _getIv()))
         {
             var plainBytes = Encoding.UTF8.GetBytes(plainText);
-            var encrypted = aesEncryptor.TransformFinalBlock(plainBytes, 0, plainBytes.Length);
+            var encrypted = encryptor.TransformFinalBlock(plainBytes, 0, plainBytes.Length);
 
             return Convert.ToBase64String(encrypted);
         }
@@ -57,11 +57,11 @@ internal static class TripleDesCipher
     {
         ValidateKeyAndIv();
 
-        using (var ticDes = TripleDES.Create())
-        using (var aesDecryptor = ticDes.CreateDecryptor(_getKey(), _getIv()))
+        using (var tripleDes = TripleDES.Create())
+        using (var decryptor = tripleDes.CreateDecryptor(_getKey(), _getIv()))
         {
-            var tripleDesBytes = Convert.FromBase64String(encryptedText);
-            var decryptedBytes = aesDecryptor.TransformFinalBlock(tripleDesBytes, 0, tripleDesBytes.Length);
+            var encryptedBytes = Convert.FromBase64String(encryptedText);
+            var decryptedBytes = decryptor.TransformFinalBlock(encryptedBytes, 0, encryptedBytes.Length);
 
             return Encoding.UTF8.GetString(decryptedBytes);
         }

@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Oblatix.ManicTime.Shared.Logging;
 using Oblatix.ManicTime.Shared.Timelines;
-using Oblatix.ManicTime.Shared.Timelines.Diagnostics;
 using Oblatix.ManicTime.Shared.Users;
 
 namespace Oblatix.ManicTime.Server
@@ -22,14 +21,14 @@ namespace Oblatix.ManicTime.Server
 
         public async Task<string> CreateTimelineErrorMessageAsync(System.Exception ex, string timelineKey, CancellationToken cancellationToken)
         {
-            var timelineInfo = await CreateTimelineAsync(timelineKey, cancellationToken).ConfigureAwait(false);
+            var timelineInfo = await GetTimelineInfoAsync(timelineKey, cancellationToken).ConfigureAwait(false);
 
             return timelineInfo == null
                 ? $"Error on timeline {timelineKey}. {ex}"
                 : $"Error on timeline {timelineInfo.Item1}, {timelineInfo.Item2}, {timelineInfo.Item3}, {timelineInfo.Item4}. {ex}";
         }
 
-        private async Task<Tuple<string, string, string, string>> CreateTimelineAsync(string timelineKey, CancellationToken cancellationToken)
+        private async Task<Tuple<string, string, string, string>> GetTimelineInfoAsync(string timelineKey, CancellationToken cancellationToken)
         {
             try
             {
@@ -41,7 +40,7 @@ namespace Oblatix.ManicTime.Server
                                   .SingleOrDefault();
                 return Tuple.Create(timelineKey, 
                                     user == null ? "" : user.DisplayName,
-                                    timeline.GetDeviceDisplayName((TimelineEnvironment)null),
+                                    timeline.GetDeviceDisplayName(null),
                                     timeline.Schema.Type.Name);
             }
             catch (System.Exception ex)

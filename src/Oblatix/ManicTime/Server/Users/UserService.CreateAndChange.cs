@@ -62,7 +62,7 @@ public partial class UserService : IUserService
             }
 
             string lockSecret = TripleDesCipher.Encrypt(newUser.LockSecret);
-            ServerUser createdUser = ServerUser.CreateNew("ManicTime", newUser.UserKey, newUser.Username, newUser.DisplayName, null, null, null, null, lockSecret, 1);
+            ServerUser createdUser = ServerUser.CreateNew("ManicTime", newUser.UserKey, newUser.Username, newUser.DisplayName, null, null, null, null, lockSecret, ServerUser.ActiveState);
             if (!await IsUserCountBelowLicenseLimitAsync(cancellationToken).ConfigureAwait(continueOnCapturedContext: false))
             {
                 createdUser = createdUser.Archive();

@@ -58,11 +58,11 @@ public partial class UserService : IUserService
     {
         var authenticationType = _globalAppSettings.GetSnapshot().AuthenticationType();
 
-        var isUserLicenseValid = await IsUserCountBelowLicenseLimitAsync(cancellationToken)
+        var isUserCountBelowLimit = await IsUserCountBelowLicenseLimitAsync(cancellationToken)
             .ConfigureAwait(false);
 
         var usersOperationBuilder = new UsersAllowedOperationsBuilder(new UserAllowedOperationsBuilder(
-            authenticationType, currentUserId, isUserLicenseValid));
+            authenticationType, currentUserId, isUserCountBelowLimit));
 
         return users.ToDictionary(a => a.UserId, usersOperationBuilder.GetAllowedOperations);
     }

@@ -71,9 +71,7 @@ namespace Oblatix.ManicTime.Server.Users
 
             var newServerUser = serverUser.ResetPassword(hashedPassword, token, cookieSecret);
 
-            var updatedServerUser = await _userDatabase.SaveAsync(newServerUser, cancellationToken).ConfigureAwait(false);
-
-            return updatedServerUser;
+            return await _userDatabase.SaveAsync(newServerUser, cancellationToken).ConfigureAwait(false);
         }
 
         private static bool SecretsEqual(string? a, string? b)

@@ -51,8 +51,7 @@ namespace Oblatix.ManicTime.Server.Users
 					manicTimeUser.ToServerUser(ServerUser.NoId, DateTime.UtcNow) :
 					manicTimeUser.ToServerUser(user.UserId, user.LastSeen);
 
-				updated = await _userDatabase.SaveAsync(updated, cancellationToken: cancellationToken).ConfigureAwait(false);
-				return updated;
+				return await _userDatabase.SaveAsync(updated, cancellationToken: cancellationToken).ConfigureAwait(false);
 			}
 		}
 
@@ -63,10 +62,10 @@ namespace Oblatix.ManicTime.Server.Users
 			// The snapshot only picks the updater: OpenIdConnect with multitenancy uses
 			// GetUpdaterAsync, anything else the global scope.
 			var appSettings = _globalAppSettings.GetSnapshot();
-			using IGlobalAppSettingsUpdater updated = appSettings.AuthenticationType() == "OpenIdConnect" && appSettings.MultitenancyEnabled()
+			using IGlobalAppSettingsUpdater updater = appSettings.AuthenticationType() == "OpenIdConnect" && appSettings.MultitenancyEnabled()
 				? await _globalAppSettings.GetUpdaterAsync()
 				: await _globalAppSettings.GetUpdaterForGlobalScopeAsync();
-			var customWorkTime = updated.GetWorkTimeCustomWorkTime();
+			var customWorkTime = updater.GetWorkTimeCustomWorkTime();
 			// ToArray copies the matches so RemoveRange does not change the list being enumerated.
 			var customWorkTimeItems = customWorkTime.Where(x => x.UserId == userId).ToArray();
 
@@ -74,8 +73,8 @@ namespace Oblatix.ManicTime.Server.Users
 			if (customWorkTimeItems.Any())
 			{
 				customWorkTime.RemoveRange(customWorkTimeItems);
-				updated.SetWorkTimeCustomWorkTime(customWorkTime);
-				await updated.CommitAsync(cancellationToken: cancellationToken).ConfigureAwait(false);
+				updater.SetWorkTimeCustomWorkTime(customWorkTime);
+				await updater.CommitAsync(cancellationToken: cancellationToken).ConfigureAwait(false);
 			}
 		}
 

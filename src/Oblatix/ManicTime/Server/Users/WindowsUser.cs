@@ -41,15 +41,15 @@ public class WindowsUser : IUserSource
     public async Task<UserDetails?> GetUserDetailsAsync(TimeSpan timeout, CancellationToken cancellationToken)
     {
         using var cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
-        var getNameTask = _getUserDetailsBySidAsync?.Invoke(UserKey, cancellationTokenSource.Token);
+        var getUserDetailsTask = _getUserDetailsBySidAsync?.Invoke(UserKey, cancellationTokenSource.Token);
         var delayTask = Task.Delay(timeout, cancellationTokenSource.Token);
         // Without a delegate, the completed task wins at once and never equals the null lookup
         // task, so null is returned.
-        var completedTask = await Task.WhenAny(getNameTask ?? Task.CompletedTask, delayTask).ConfigureAwait(false);
+        var completedTask = await Task.WhenAny(getUserDetailsTask ?? Task.CompletedTask, delayTask).ConfigureAwait(false);
         // Cancels whichever of the lookup and the delay is still running, so neither outlives this
         // call.
         cancellationTokenSource.Cancel();
         // Result rethrows if the lookup finished faulted or cancelled.
-        return completedTask == getNameTask ? getNameTask.Result : null;
+        return completedTask == getUserDetailsTask ? getUserDetailsTask.Result : null;
     }
 }

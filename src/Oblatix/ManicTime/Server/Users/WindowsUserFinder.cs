@@ -21,10 +21,10 @@ public class WindowsUserFinder : IWindowsUserFinder
         var windowsUsername = username.Contains('\\') || username.Contains('@')
             ? username
             : SharedWindowsHelper.GetMachineNetBiosDomain() + "\\" + username;
-        var netAccount = new NTAccount(windowsUsername);
+        var ntAccount = new NTAccount(windowsUsername);
         try
         {
-            var securityIdentifier = netAccount.Translate(typeof(SecurityIdentifier));
+            var securityIdentifier = ntAccount.Translate(typeof(SecurityIdentifier));
             return FindByIdentityReference(securityIdentifier);
         }
         catch (SystemException)
@@ -52,16 +52,16 @@ public class WindowsUserFinder : IWindowsUserFinder
             {
                 // The local machine is searched before the domain, so a local account wins. A
                 // match with no display name falls through to the domain.
-                foreach (var domain in new[] { ContextType.Machine, ContextType.Domain })
+                foreach (var contextType in new[] { ContextType.Machine, ContextType.Domain })
                 {
                     // FindByIdentity takes no token, so cancellation is only checked between
                     // lookups.
                     cancellationToken.ThrowIfCancellationRequested();
-                    var localResult = GetUserDetails(securityIdentifier, domain);
+                    var userDetails = GetUserDetails(securityIdentifier, contextType);
                     cancellationToken.ThrowIfCancellationRequested();
-                    if (localResult?.Name is not null)
+                    if (userDetails?.Name is not null)
                     {
-                        return localResult;
+                        return userDetails;
                     }
                 }
             }
@@ -81,10 +81,10 @@ public class WindowsUserFinder : IWindowsUserFinder
         {
             // Each lookup opens its own context and disposes it afterwards.
             using var principalContext = new PrincipalContext(contextType);
-            using var findByIdentity = UserPrincipal.FindByIdentity(principalContext, securityIdentifier);
-            if (findByIdentity is not null)
+            using var userPrincipal = UserPrincipal.FindByIdentity(principalContext, securityIdentifier);
+            if (userPrincipal is not null)
             {
-                return new UserDetails(findByIdentity.DisplayName, findByIdentity.EmailAddress);
+                return new UserDetails(userPrincipal.DisplayName, userPrincipal.EmailAddress);
             }
         }
         catch (Exception e)
@@ -103,8 +103,7 @@ public class WindowsUserFinder : IWindowsUserFinder
             var ntAccountTranslation = identityReference.Translate(typeof(NTAccount));
             // The lookup delegate is this finder's GetUserDetailsAsync, so details are resolved by
             // SID later.
-            var windowsUser = new WindowsUser(identityReference.ToString(), ntAccountTranslation.Value, GetUserDetailsAsync);
-            return windowsUser;
+            return new WindowsUser(identityReference.ToString(), ntAccountTranslation.Value, GetUserDetailsAsync);
         }
         catch (IdentityNotMappedException)
         {

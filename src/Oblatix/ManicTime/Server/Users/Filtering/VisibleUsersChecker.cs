@@ -33,8 +33,7 @@ public class VisibleUsersChecker
     /// </summary>
     public async Task<ServerUser[]> GetAllUsersVisibleToCurrentUserAsync(CancellationToken cancellationToken = default)
     {
-        var usersResult = await GetUsersVisibleToCurrentUserAsync(null, cancellationToken).ConfigureAwait(false);
-        return usersResult;
+        return await GetUsersVisibleToCurrentUserAsync(null, cancellationToken).ConfigureAwait(false);
     }
 
     public async Task<ServerUser[]> GetUsersVisibleToCurrentUserAsync(int[]? userIdsToCheck, CancellationToken cancellationToken = default)

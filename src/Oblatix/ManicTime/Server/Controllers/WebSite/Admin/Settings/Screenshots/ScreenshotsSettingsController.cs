@@ -30,14 +30,14 @@ public class ScreenshotsSettingsController : Controller
    {
       var snapshot = _globalAppSettings.GetSnapshot();
       _authorizationTokenAccessor.Token.AssertAuthorized(Operation.EditScreenshotsSettings);
-      var rs = snapshot.GetScreenshotsSettings();
+      var screenshotsSettings = snapshot.GetScreenshotsSettings();
       return snapshot.AuthenticationType() == "OpenIdConnect"
          ? new ()
          {
-            Enabled = rs.Enabled ,
+            Enabled = screenshotsSettings.Enabled ,
 
          }
-         : new ScreenshotsSettingsViewModel { Enabled = rs.Enabled, KeepDays = rs.KeepDays, Dir = rs.Dir };
+         : new ScreenshotsSettingsViewModel { Enabled = screenshotsSettings.Enabled, KeepDays = screenshotsSettings.KeepDays, Dir = screenshotsSettings.Dir };
    }
 
    [HttpPost("")]

@@ -79,9 +79,9 @@ namespace Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.Setup
             {
                if (!updateClientPassword)
                {
-                  var settings = _globalAppSettings.GetSnapshot().GetDeploymentContent();
-                  DeploymentFileUtil.Normalize(settings, false);
-                  clientPassword = settings?.Server?.Password;
+                  var deploymentFile = _globalAppSettings.GetSnapshot().GetDeploymentContent();
+                  DeploymentFileUtil.Normalize(deploymentFile, false);
+                  clientPassword = deploymentFile?.Server?.Password;
                }
 
                return CheckWindowsUser(values[0], values[1], clientPassword) ? ClientValidStatus.Successful : ClientValidStatus.Invalid;
@@ -102,8 +102,8 @@ namespace Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.Setup
          var context = domain.EqualsIgnoringCase(Environment.MachineName) ? ContextType.Machine : ContextType.Domain;
          try
          {
-            using var pc = new PrincipalContext(context, domain);
-            return pc.ValidateCredentials(userName, password);
+            using var principalContext = new PrincipalContext(context, domain);
+            return principalContext.ValidateCredentials(userName, password);
          }
          catch (Exception e)
          {
@@ -128,14 +128,12 @@ namespace Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.Setup
          }
 
          file._override = "forbid";
-         var response =  Json(file, new JsonSerializerSettings
+         return Json(file, new JsonSerializerSettings
          {
             Formatting = Formatting.Indented,
             NullValueHandling = NullValueHandling.Ignore,
             ContractResolver = new CamelCasePropertyNamesContractResolver()
          });
-
-         return response;
       }
    }
 }

@@ -12,7 +12,7 @@ public record AttendanceLeaveTypeModel(int Id, string Name, string Color, string
     /// Takes the name as given, so pass a model whose name is already translated; the parameter
     /// name expects that.
     /// </summary>
-    public static AttendanceLeaveTypeModel CreteFromModel(LeaveTypeModel withTranslatedName)
+    public static AttendanceLeaveTypeModel CreateFromModel(LeaveTypeModel withTranslatedName)
     {
         return new AttendanceLeaveTypeModel(withTranslatedName.Id, withTranslatedName.Name, withTranslatedName.Color,
             withTranslatedName.SpecialType, withTranslatedName.IsEditable);

@@ -68,7 +68,7 @@ internal class FileXmlRepository(IGlobalAppSettingsSnapshot settings, ILoggerFac
         // Only the top level of the Keys folder is scanned. Files that fail to decrypt come back
         // as null and are dropped here.
         return dir.EnumerateFileSystemInfos("*.dat", SearchOption.TopDirectoryOnly)
-            .Select(PersistedKeyFile)
+            .Select(ReadKeyFile)
             .Where(e => e is not null)
             .Cast<XElement>()
             .ToArray();
@@ -93,13 +93,11 @@ internal class FileXmlRepository(IGlobalAppSettingsSnapshot settings, ILoggerFac
 
         var dir = GetKeysDir();
 
-        string name;
-
         // Creating a directory that already exists does nothing, so this is safe to run on every
         // store.
         dir.Create();
         // Storing twice under the same friendlyName overwrites the earlier file.
-        name = Path.Combine(dir.FullName, friendlyName + ".dat");
+        var name = Path.Combine(dir.FullName, friendlyName + ".dat");
         File.WriteAllBytes(name, XmlEncryptionHelper.EncryptXml(element));
         logger.LogInformation("Registering keys for " + friendlyName + ", last modified: " + name);
     }
@@ -108,7 +106,7 @@ internal class FileXmlRepository(IGlobalAppSettingsSnapshot settings, ILoggerFac
     /// Returns null for any file that cannot be read or decrypted, and deletes that file so the key
     /// can be generated again.
     /// </summary>
-    private XElement? PersistedKeyFile(FileSystemInfo file)
+    private XElement? ReadKeyFile(FileSystemInfo file)
     {
         try
         {
@@ -171,7 +169,6 @@ internal static class XmlEncryptionHelper
     /// <returns>A byte array containing the encrypted XML content.</returns>
     public static byte[] EncryptXml(XElement element)
     {
-        byte[]? encrypted = default;
         // This check runs before any crypto object is created, so missing setup fails fast.
         if (KeyFunc == null || IvFunc == null)
         {
@@ -190,11 +187,8 @@ internal static class XmlEncryptionHelper
             // Writes the final padded block. Without it, ToArray would return a truncated
             // ciphertext.
             cryptoStream.FlushFinalBlock();
-            encrypted = memoryStream.ToArray();
-            memoryStream.Position = 0;
+            return memoryStream.ToArray();
         }
-
-        return encrypted;
     }
 
     /// <summary>
@@ -206,7 +200,6 @@ internal static class XmlEncryptionHelper
     /// <returns>An <see cref="XElement"/> representing the decrypted content.</returns>
     public static XElement? DecryptXml(byte[] encryptedBytes)
     {
-        XElement? element = default;
         if (KeyFunc == null || IvFunc == null)
         {
             throw new InvalidOperationException("You must set encryption key and iv before using EncryptXElement.");
@@ -227,9 +220,7 @@ internal static class XmlEncryptionHelper
             // Rewinds the stream so XElement.Load reads the plaintext from its start.
             memoryStream.Position = 0;
 
-            element = XElement.Load(memoryStream);
+            return XElement.Load(memoryStream);
         }
-
-        return element;
     }
 }
