@@ -16,6 +16,7 @@ public static class GlobalAppSettingsExtensions
     private const string ClientSettingsKey = "ClientSettings";
     private const string WorkTimeCustomWorkTimeKey = "WorkTimeCustomWorkTime";
     private const string EmailReportsKey = "EmailReports";
+    private static readonly ScreenshotsSettings DefaultScreenshotsSettings = new(false, null, null, null, false);
 
     public static string DataDir(this IGlobalAppSettingsSnapshot snapshot)
     {
@@ -39,7 +40,7 @@ public static class GlobalAppSettingsExtensions
 
     public static ScreenshotsSettings GetScreenshotsSettings(this IGlobalAppSettingsSnapshot snapshot)
     {
-        return snapshot.Get<ScreenshotsSettings>(ScreenshotsKey) ?? new ScreenshotsSettings(false, null, null, null, false);
+        return snapshot.Get<ScreenshotsSettings>(ScreenshotsKey) ?? DefaultScreenshotsSettings;
     }
 
     public static DeploymentFileDto? GetDeploymentContent(this IGlobalAppSettingsSnapshot snapshot)
@@ -70,7 +71,7 @@ public static class GlobalAppSettingsExtensions
     /// <summary>Changes Enabled alone.</summary>
     public static void SetScreenshotsEnabled(this IGlobalAppSettingsUpdater updater, bool enabled)
     {
-        var settings = updater.Get<ScreenshotsSettings>(ScreenshotsKey) ?? new ScreenshotsSettings(false, null, null, null, false);
+        var settings = updater.Get<ScreenshotsSettings>(ScreenshotsKey) ?? DefaultScreenshotsSettings;
         updater.Set(ScreenshotsKey, settings with { Enabled = enabled });
     }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -26,7 +27,7 @@ public class TeamDatabase(ServerDatabase database)
         if (teamId == 0)
         {
             using var insert = ServerDatabase.CreateCommand(connection, "INSERT INTO Teams (Name) VALUES (@name) RETURNING TeamId", ("@name", team.Name));
-            teamId = System.Convert.ToInt32(insert.ExecuteScalar());
+            teamId = Convert.ToInt32(insert.ExecuteScalar());
         }
         else
         {
